@@ -217,17 +217,17 @@ UI.Notify("~r~You're not inside a car.");
         filename = ScriptFolder + "/" + filename;
         // The file is always rebuilt from an empty Data root, so saving again on the same street
         // replaces that race.
-        if (!System.IO.File.Exists("scripts\\\\" + filename + ".xml"))
+        if (!System.IO.File.Exists("scripts/" + filename + ".xml"))
         {
-            System.IO.File.WriteAllText("scripts\\\\" + filename + ".xml", "<Data></Data>");
+            System.IO.File.WriteAllText("scripts/" + filename + ".xml", "<Data></Data>");
         }
         else
         {
-            System.IO.File.Delete("scripts\\\\" + filename + ".xml");
-            System.IO.File.WriteAllText("scripts\\\\" + filename + ".xml", "<Data></Data>");
+            System.IO.File.Delete("scripts/" + filename + ".xml");
+            System.IO.File.WriteAllText("scripts/" + filename + ".xml", "<Data></Data>");
         }
         XmlDocument doc = new XmlDocument();
-        doc.Load("scripts\\\\" + filename + ".xml");
+        doc.Load("scripts/" + filename + ".xml");
         XmlNode root = doc.SelectSingleNode("//Data");
         XmlAttribute att = doc.CreateAttribute("Race_Name");
         att.Value = name;
@@ -270,7 +270,7 @@ UI.Notify("~r~You're not inside a car.");
 
             root.AppendChild(elemNode);
         }
-        doc.Save("scripts\\\\" + filename + ".xml");
+        doc.Save("scripts/" + filename + ".xml");
     }
 
     protected override void Dispose(bool dispose)
@@ -331,13 +331,13 @@ UI.Notify("~r~You're not inside a car.");
 
         // Creates an empty Racers root the first time. After that each save loads the file and
         // adds one more Driver, so earlier rivals are kept.
-        if (!System.IO.File.Exists("scripts\\\\" + filePath))
+        if (!System.IO.File.Exists("scripts/" + filePath))
         {
-            System.IO.File.WriteAllText("scripts\\\\" + filePath, "<Racers></Racers>");
+            System.IO.File.WriteAllText("scripts/" + filePath, "<Racers></Racers>");
         }
 
         XmlDocument doc = new XmlDocument();
-        doc.Load("scripts\\\\" + filePath);
+        doc.Load("scripts/" + filePath);
         XmlNode root = doc.SelectSingleNode("//Racers");
 
         XmlNode racerNode2 = doc.CreateNode(XmlNodeType.Element, "Driver", null);
@@ -528,7 +528,7 @@ UI.Notify("~r~You're not inside a car.");
 
         root.AppendChild(racerNode2);
 
-        doc.Save("scripts\\\\" + filePath);
+        doc.Save("scripts/" + filePath);
 
         return vehicleName;
     }
