@@ -540,8 +540,8 @@ UI.Notify("~r~You're not inside a car.");
     /// </summary>
     public static string ApplyRandomVehicleLayoutFromFile(Vehicle veh, string filePath)
     {
-        XmlDocument doc = new XmlDocument();
-        doc.Load(filePath ?? "");
+        XmlDocument doc = System.IO.File.Exists(filePath) ? new XmlDocument() : null;
+        doc?.Load(filePath ?? "");
 
         if (doc == null)
             return filePath + "not found.";

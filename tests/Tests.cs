@@ -200,6 +200,10 @@ public class StreetRacesEditorTests : IDisposable
         var car = new Vehicle("banshee") { LiveryCount = 3 };
         Assert.Equal("No layouts found for this Banshee.", StreetRacesEditor.ApplyRandomVehicleLayoutFromFile(car, "layouts.xml"));
         Assert.InRange(car.Livery, 0, 2);
+
+        var untouched = new Vehicle("banshee") { LiveryCount = 3 };
+        Assert.Equal("missing.xmlnot found.", StreetRacesEditor.ApplyRandomVehicleLayoutFromFile(untouched, "missing.xml"));
+        Assert.Equal(-1, untouched.Livery);
     }
 
     [Fact]
