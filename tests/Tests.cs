@@ -38,7 +38,7 @@ public class StreetRacesEditorTests : IDisposable
         return string.Join(" ", node.SelectNodes(xpath).Cast<XmlNode>().Select(n => n.InnerText));
     }
 
-    Vehicle TunedCar()
+    void TunedCar()
     {
         Play("car elegy");
         var car = Game.Player.Character.CurrentVehicle;
@@ -50,7 +50,6 @@ public class StreetRacesEditorTests : IDisposable
         car.SetMod((VehicleMod)11, 3, false);
         Function.Call(Hash.SET_VEHICLE_EXTRA, car, 2, 1);
         Function.Call(Hash.TOGGLE_VEHICLE_MOD, car, 18, true);
-        return car;
     }
 
     XmlNode SaveVehicle(string typedName)
