@@ -541,7 +541,7 @@ UI.Notify("~r~You're not inside a car.");
     public static string ApplyRandomVehicleLayoutFromFile(Vehicle veh, string filePath)
     {
         XmlDocument doc = System.IO.File.Exists(filePath) ? new XmlDocument() : null;
-        doc?.Load(filePath ?? "");
+        doc?.Load(filePath);
 
         if (doc == null)
             return filePath + "not found.";
