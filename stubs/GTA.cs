@@ -56,7 +56,7 @@ namespace GTA
     public static class Game
     {
         public static Player Player { get; internal set; }
-        internal static TextReader Input = Console.In;
+        internal static TextReader Input;
         internal static Keys HeldKey = Keys.None;
 
         public static bool IsKeyPressed(Keys key) { return key == HeldKey; }
@@ -148,9 +148,11 @@ namespace GTA
 
         public bool IsNeonLightsOn(VehicleNeonLight light) { return neons.Contains(light); }
 
-        public void SetNeonLightsOn(VehicleNeonLight light, bool on)
+        public void SetNeonLightsOn(VehicleNeonLight light, bool on) { Switch(neons, light, on); }
+
+        internal static void Switch<T>(HashSet<T> set, T item, bool on)
         {
-            if (on) neons.Add(light); else neons.Remove(light);
+            if (on) set.Add(item); else set.Remove(item);
         }
 
         /// <summary>Like the game, a mod is only fitted once a mod kit is set.</summary>
@@ -255,19 +257,14 @@ namespace GTA.Native
                 case Hash.SET_VEHICLE_MOD_KIT: veh.ModKit = index; break;
                 case Hash.GET_VEHICLE_MOD: result = veh.Mods.ContainsKey(index) ? veh.Mods[index] : -1; break;
                 case Hash.IS_VEHICLE_EXTRA_TURNED_ON: result = veh.Extras.Contains(index); break;
-                case Hash.SET_VEHICLE_EXTRA: Switch(veh.Extras, index, (int)arguments[2] == 1); break;
+                case Hash.SET_VEHICLE_EXTRA: Vehicle.Switch(veh.Extras, index, (int)arguments[2] == 1); break;
                 case Hash.IS_TOGGLE_MOD_ON: result = veh.Toggles.Contains(index); break;
-                case Hash.TOGGLE_VEHICLE_MOD: Switch(veh.Toggles, index, (bool)arguments[2]); break;
+                case Hash.TOGGLE_VEHICLE_MOD: Vehicle.Switch(veh.Toggles, index, (bool)arguments[2]); break;
                 case Hash.SET_VEHICLE_EXTRA_COLOUR_5: veh.TrimColor = (VehicleColor)index; break;
                 case Hash.SET_VEHICLE_EXTRA_COLOUR_6: veh.DashboardColor = (VehicleColor)index; break;
                 case Hash.SET_VEHICLE_NUMBER_PLATE_TEXT_INDEX: veh.NumberPlateType = (NumberPlateType)index; break;
             }
             return result == null ? default(T) : (T)result;
-        }
-
-        static void Switch(HashSet<int> set, int index, bool on)
-        {
-            if (on) set.Add(index); else set.Remove(index);
         }
     }
 }
