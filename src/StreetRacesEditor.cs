@@ -613,8 +613,8 @@ UI.Notify("~r~You're not inside a car.");
 
                 foreach (XmlElement comp in randomLayout.SelectNodes("Components/*"))
                 {
-                    // Components hold 1 or 0, and that number is passed on as the extra's value.
-                    Function.Call(Hash.SET_VEHICLE_EXTRA, veh, int.Parse(comp.GetAttribute("ComponentIndex")), int.Parse(comp.InnerText, System.Globalization.CultureInfo.InvariantCulture));
+                    // Components hold 1 (on) or 0 (off); the native's third argument disables the extra.
+                    Function.Call(Hash.SET_VEHICLE_EXTRA, veh, int.Parse(comp.GetAttribute("ComponentIndex")), int.Parse(comp.InnerText, System.Globalization.CultureInfo.InvariantCulture) == 0);
                 }
 
                 foreach (XmlElement tog in randomLayout.SelectNodes("ModToggles/*"))

@@ -48,7 +48,7 @@ public class StreetRacesEditorTests : IDisposable
         car.NeonLightsColor = Color.FromArgb(1, 2, 3);
         Function.Call(Hash.SET_VEHICLE_MOD_KIT, car, 0);
         car.SetMod((VehicleMod)11, 3, false);
-        Function.Call(Hash.SET_VEHICLE_EXTRA, car, 2, 1);
+        Function.Call(Hash.SET_VEHICLE_EXTRA, car, 2, false);
         Function.Call(Hash.TOGGLE_VEHICLE_MOD, car, 18, true);
     }
 
