@@ -340,20 +340,20 @@ UI.Notify("~r~You're not inside a car.");
         doc.Load("scripts/" + filePath);
         XmlNode root = doc.SelectSingleNode("//Racers");
 
-        XmlNode racerNode2 = doc.CreateNode(XmlNodeType.Element, "Driver", null);
+        XmlNode driverNode = doc.CreateNode(XmlNodeType.Element, "Driver", null);
         XmlAttribute name = doc.CreateAttribute("Name");
         // Opens an on-screen text box, 40 characters at most, prefilled with the friendly name.
         // The text typed becomes the driver's Name.
         name.InnerText = Game.GetUserInput(veh.FriendlyName, 40);
-        racerNode2.Attributes.Append(name);
+        driverNode.Attributes.Append(name);
 
         XmlAttribute type = doc.CreateAttribute("Class");
         // The class comes from the current list position in the Opponent Creator menu, so choose
         // it before picking Save Vehicle.
         type.InnerText = ClassList[CarClass.Index];
-        racerNode2.Attributes.Append(type);
+        driverNode.Attributes.Append(type);
 
-        XmlNode raceNode2 = doc.CreateNode(XmlNodeType.Element, "Vehicle", null);
+        XmlNode vehicleNode = doc.CreateNode(XmlNodeType.Element, "Vehicle", null);
 
         XmlElement modelNode = doc.CreateElement("Model");
         modelNode.InnerText = (int)veh.Model.Hash + "";
@@ -364,62 +364,62 @@ UI.Notify("~r~You're not inside a car.");
         else
             tag.InnerText = veh.DisplayName;
         modelNode.Attributes.Append(tag);
-        raceNode2.AppendChild(modelNode);
+        vehicleNode.AppendChild(modelNode);
 
 
         XmlElement wheel = doc.CreateElement("WheelType");
         wheel.InnerText = (int)veh.WheelType + "";
-        raceNode2.AppendChild(wheel);
+        vehicleNode.AppendChild(wheel);
 
 
         XmlElement trim = doc.CreateElement("TrimColor");
         trim.InnerText = (int)veh.TrimColor + "";
-        raceNode2.AppendChild(trim);
+        vehicleNode.AppendChild(trim);
 
 
         XmlElement dash = doc.CreateElement("DashColor");
         dash.InnerText = (int)veh.DashboardColor + "";
-        raceNode2.AppendChild(dash);
+        vehicleNode.AppendChild(dash);
 
 
         XmlElement primc = doc.CreateElement("PrimaryColor");
         primc.InnerText = (int)veh.PrimaryColor + "";
-        raceNode2.AppendChild(primc);
+        vehicleNode.AppendChild(primc);
 
 
         XmlElement seconc = doc.CreateElement("SecondaryColor");
         seconc.InnerText = (int)veh.SecondaryColor + "";
-        raceNode2.AppendChild(seconc);
+        vehicleNode.AppendChild(seconc);
 
 
         XmlElement pearlc = doc.CreateElement("PearlescentColor");
         pearlc.InnerText = (int)(veh.PearlescentColor) + "";
-        raceNode2.AppendChild(pearlc);
+        vehicleNode.AppendChild(pearlc);
 
 
         XmlElement rimc = doc.CreateElement("RimColor");
         rimc.InnerText = (int)veh.RimColor + "";
-        raceNode2.AppendChild(rimc);
+        vehicleNode.AppendChild(rimc);
 
 
         XmlElement license = doc.CreateElement("LicensePlate");
         license.InnerText = (int)(veh.NumberPlateType) + "";
-        raceNode2.AppendChild(license);
+        vehicleNode.AppendChild(license);
 
 
         XmlElement licenset = doc.CreateElement("LicensePlateText");
         licenset.InnerText = (veh.NumberPlate);
-        raceNode2.AppendChild(licenset);
+        vehicleNode.AppendChild(licenset);
 
 
         XmlElement tint = doc.CreateElement("WindowsTint");
         tint.InnerText = (int)veh.WindowTint + "";
-        raceNode2.AppendChild(tint);
+        vehicleNode.AppendChild(tint);
 
 
         XmlElement liv = doc.CreateElement("Livery");
         liv.InnerText = (veh.Livery) + "";
-        raceNode2.AppendChild(liv);
+        vehicleNode.AppendChild(liv);
 
 
 
@@ -445,7 +445,7 @@ UI.Notify("~r~You're not inside a car.");
             }
             comps.AppendChild(compNode);
         }
-        raceNode2.AppendChild(comps);
+        vehicleNode.AppendChild(comps);
 
 
 
@@ -466,10 +466,10 @@ UI.Notify("~r~You're not inside a car.");
             }
 
         }
-        raceNode2.AppendChild(togs);
+        vehicleNode.AppendChild(togs);
 
 
-        XmlElement muds = doc.CreateElement("Mods");
+        XmlElement mods = doc.CreateElement("Mods");
         // Mod slots 0 to 500 are checked, and only slots whose value is not -1 are written.
         // GET_VEHICLE_MOD is called a second time to get the value it stores.
         for (int ind = 0; ind <= 500; ind++)
@@ -481,52 +481,52 @@ UI.Notify("~r~You're not inside a car.");
             if (Function.Call<int>(Hash.GET_VEHICLE_MOD, veh, ind) != (-1))
             {
                 mod.InnerText = Function.Call<int>(Hash.GET_VEHICLE_MOD, veh, ind) + "";
-                muds.AppendChild(mod);
+                mods.AppendChild(mod);
             }
         }
-        raceNode2.AppendChild(muds);
+        vehicleNode.AppendChild(mods);
 
 
         XmlElement cus = doc.CreateElement("CustomTires");
         // Always written as "false". Its presence is what lets the apply step restore Mods, and
         // the false value becomes the custom tyre flag.
         cus.InnerText = "false";
-        raceNode2.AppendChild(cus);
+        vehicleNode.AppendChild(cus);
 
-        XmlElement noes = doc.CreateElement("Neons");
-        XmlElement noeLeft = doc.CreateElement("Left");
-        noeLeft.InnerText = veh.IsNeonLightsOn(VehicleNeonLight.Left) + "";
-        noes.AppendChild(noeLeft);
-        noeLeft = doc.CreateElement("Right");
-        noeLeft.InnerText = veh.IsNeonLightsOn(VehicleNeonLight.Right) + "";
-        noes.AppendChild(noeLeft);
-        noeLeft = doc.CreateElement("Front");
-        noeLeft.InnerText = veh.IsNeonLightsOn(VehicleNeonLight.Front) + "";
-        noes.AppendChild(noeLeft);
-        noeLeft = doc.CreateElement("Back");
-        noeLeft.InnerText = veh.IsNeonLightsOn(VehicleNeonLight.Back) + "";
-        noes.AppendChild(noeLeft);
+        XmlElement neons = doc.CreateElement("Neons");
+        XmlElement neon = doc.CreateElement("Left");
+        neon.InnerText = veh.IsNeonLightsOn(VehicleNeonLight.Left) + "";
+        neons.AppendChild(neon);
+        neon = doc.CreateElement("Right");
+        neon.InnerText = veh.IsNeonLightsOn(VehicleNeonLight.Right) + "";
+        neons.AppendChild(neon);
+        neon = doc.CreateElement("Front");
+        neon.InnerText = veh.IsNeonLightsOn(VehicleNeonLight.Front) + "";
+        neons.AppendChild(neon);
+        neon = doc.CreateElement("Back");
+        neon.InnerText = veh.IsNeonLightsOn(VehicleNeonLight.Back) + "";
+        neons.AppendChild(neon);
 
-        raceNode2.AppendChild(noes);
+        vehicleNode.AppendChild(neons);
 
-        XmlElement nooc = doc.CreateElement("NeonColor");
-        XmlElement nooR = doc.CreateElement("R");
-        nooR.InnerText = veh.NeonLightsColor.R.ToString();
-        nooc.AppendChild(nooR);
+        XmlElement neonColor = doc.CreateElement("NeonColor");
+        XmlElement channel = doc.CreateElement("R");
+        channel.InnerText = veh.NeonLightsColor.R.ToString();
+        neonColor.AppendChild(channel);
 
-        nooR = doc.CreateElement("G");
-        nooR.InnerText = veh.NeonLightsColor.G.ToString();
-        nooc.AppendChild(nooR);
+        channel = doc.CreateElement("G");
+        channel.InnerText = veh.NeonLightsColor.G.ToString();
+        neonColor.AppendChild(channel);
 
-        nooR = doc.CreateElement("B");
-        nooR.InnerText = veh.NeonLightsColor.B.ToString();
-        nooc.AppendChild(nooR);
+        channel = doc.CreateElement("B");
+        channel.InnerText = veh.NeonLightsColor.B.ToString();
+        neonColor.AppendChild(channel);
 
-        raceNode2.AppendChild(nooc);
+        vehicleNode.AppendChild(neonColor);
 
-        racerNode2.AppendChild(raceNode2);
+        driverNode.AppendChild(vehicleNode);
 
-        root.AppendChild(racerNode2);
+        root.AppendChild(driverNode);
 
         doc.Save("scripts/" + filePath);
 
@@ -626,9 +626,9 @@ UI.Notify("~r~You're not inside a car.");
                 // element keeps the vehicle's current mods.
                 if (randomLayout.SelectSingleNode("CustomTires") != null)
                 {
-                    foreach (XmlElement mods in randomLayout.SelectNodes("Mods/*"))
+                    foreach (XmlElement mod in randomLayout.SelectNodes("Mods/*"))
                     {
-                        veh.SetMod((VehicleMod)int.Parse(mods.GetAttribute("ModIndex")), int.Parse(mods.InnerText, System.Globalization.CultureInfo.InvariantCulture), bool.Parse(randomLayout.SelectSingleNode("CustomTires").InnerText));
+                        veh.SetMod((VehicleMod)int.Parse(mod.GetAttribute("ModIndex")), int.Parse(mod.InnerText, System.Globalization.CultureInfo.InvariantCulture), bool.Parse(randomLayout.SelectSingleNode("CustomTires").InnerText));
 
                     }
                 }
