@@ -597,14 +597,14 @@ UI.Notify("~r~You're not inside a car.");
                     // Unlike the other reads, these parse with the current culture and expect a
                     // SmokeColor/Color/R,G,B nesting. SaveDriverToFile never writes SmokeColor, so
                     // this only runs for layouts written some other way.
-                    Color clor = Color.FromArgb(255, int.Parse(randomLayout.SelectSingleNode("SmokeColor/Color/R").InnerText), int.Parse(randomLayout.SelectSingleNode("SmokeColor/Color/G").InnerText), int.Parse(randomLayout.SelectSingleNode("SmokeColor/Color/B").InnerText));
-                    veh.TireSmokeColor = clor;
+                    Color color = Color.FromArgb(255, int.Parse(randomLayout.SelectSingleNode("SmokeColor/Color/R").InnerText), int.Parse(randomLayout.SelectSingleNode("SmokeColor/Color/G").InnerText), int.Parse(randomLayout.SelectSingleNode("SmokeColor/Color/B").InnerText));
+                    veh.TireSmokeColor = color;
                 }
 
                 if (randomLayout.SelectSingleNode("NeonColor") != null)
                 {
-                    Color clor = Color.FromArgb(255, int.Parse(randomLayout.SelectSingleNode("NeonColor/R").InnerText), int.Parse(randomLayout.SelectSingleNode("NeonColor/G").InnerText), int.Parse(randomLayout.SelectSingleNode("NeonColor/B").InnerText));
-                    veh.NeonLightsColor = clor;
+                    Color color = Color.FromArgb(255, int.Parse(randomLayout.SelectSingleNode("NeonColor/R").InnerText), int.Parse(randomLayout.SelectSingleNode("NeonColor/G").InnerText), int.Parse(randomLayout.SelectSingleNode("NeonColor/B").InnerText));
+                    veh.NeonLightsColor = color;
                     veh.SetNeonLightsOn(VehicleNeonLight.Back, bool.Parse(randomLayout.SelectSingleNode("Neons/Back").InnerText));
                     veh.SetNeonLightsOn(VehicleNeonLight.Front, bool.Parse(randomLayout.SelectSingleNode("Neons/Front").InnerText));
                     veh.SetNeonLightsOn(VehicleNeonLight.Left, bool.Parse(randomLayout.SelectSingleNode("Neons/Left").InnerText));
