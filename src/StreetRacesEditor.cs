@@ -356,7 +356,7 @@ UI.Notify("~r~You're not inside a car.");
         XmlNode vehicleNode = doc.CreateNode(XmlNodeType.Element, "Vehicle", null);
 
         XmlElement modelNode = doc.CreateElement("Model");
-        modelNode.InnerText = (int)veh.Model.Hash + "";
+        modelNode.InnerText = veh.Model.Hash + "";
         XmlAttribute tag = doc.CreateAttribute("Name");
         if (veh.FriendlyName != "")
             tag.InnerText = veh.FriendlyName;
@@ -647,8 +647,7 @@ UI.Notify("~r~You're not inside a car.");
     /// </summary>
     public static int RandomInt(int min, int max)
     {
-        var test = max;
-        max = test + 1;
+        max += 1;
         return Function.Call<int>(Hash.GET_RANDOM_INT_IN_RANGE, min, max);
     }
 }
