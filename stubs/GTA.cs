@@ -257,7 +257,7 @@ namespace GTA.Native
                 case Hash.SET_VEHICLE_MOD_KIT: veh.ModKit = index; break;
                 case Hash.GET_VEHICLE_MOD: result = veh.Mods.ContainsKey(index) ? veh.Mods[index] : -1; break;
                 case Hash.IS_VEHICLE_EXTRA_TURNED_ON: result = veh.Extras.Contains(index); break;
-                case Hash.SET_VEHICLE_EXTRA: Vehicle.Switch(veh.Extras, index, !Convert.ToBoolean(arguments[2])); break; // the third argument disables the extra
+                case Hash.SET_VEHICLE_EXTRA: Vehicle.Switch(veh.Extras, index, !(bool)arguments[2]); break; // the third argument disables the extra
                 case Hash.IS_TOGGLE_MOD_ON: result = veh.Toggles.Contains(index); break;
                 case Hash.TOGGLE_VEHICLE_MOD: Vehicle.Switch(veh.Toggles, index, (bool)arguments[2]); break;
                 case Hash.SET_VEHICLE_EXTRA_COLOUR_5: veh.TrimColor = (VehicleColor)index; break;
